@@ -1,0 +1,13 @@
+using HL7LIB;
+
+namespace HL7MSG
+{
+    /// <summary>
+    /// Client side of a framed exchange: send a request, then read the reply.
+    /// </summary>
+    public interface IClientConnection
+    {
+        void SendRequest(Message msg, byte[] envelopStart, byte[] envelopEnd);
+        Message ReadResponse(string MsgConfigVersion, byte[] envelopStart, byte[] envelopEnd);
+    }
+}

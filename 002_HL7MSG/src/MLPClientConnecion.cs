@@ -1,0 +1,86 @@
+using System;
+using System.Net.Sockets;
+using HL7LIB;
+
+namespace HL7MSG
+{
+	/// <summary>
+	/// This file has the methofd to send and recieve messages from a socket listener
+	/// </summary>
+	public class MLPClientConnecion : IClientConnection, INetStream, IDisposable
+	{
+		private TcpClient _tcpClient;
+		
+		/// <summary>
+		/// Constructs a TCP connection with a socket listener. This is a constructor of the connection entity.
+		/// </summary>
+		/// <param name="inTcpClient">Network stream data</param>
+		public MLPClientConnecion(TcpClient inTcpClient)
+		{
+			_tcpClient = inTcpClient;
+		}
+
+		///<summary>
+		///Provides access to the socket's buffer
+		///</summary>
+		int INetStream.Read(byte[] buffer, int pos, int len)
+		{
+			return _tcpClient.GetStream().Read(buffer, pos, len);
+		}
+
+		/// <summary>
+		/// Send the actual request as a message to the socket
+		/// </summary>
+		/// <param name="msg">Message, to be sent</param>
+		/// <param name="_envelopStart">Start envelop (the string '<B>VT</B>\x0B')</param>
+		/// <param name="_envelopEnd">End envelop (the string '<B>FS CR</B>\x1C\x0D')</param>
+		void IClientConnection.SendRequest(Message msg , byte[] _envelopStart, byte[] _envelopEnd)
+		{
+			byte[] buffer = null;
+			if(_envelopStart == null)
+			{
+				buffer = MLPParser.Message2Wire(msg, _envelopStart, _envelopEnd);
+			}
+			else
+			{
+				buffer = MLPParser.Message2Wire(msg, _envelopStart, _envelopEnd);
+			}
+			try
+			{
+				_tcpClient.GetStream().Write(buffer, 0, buffer.Length);
+			}
+			catch(ObjectDisposedException ex) 
+			{
+				throw new ObjectDisposedException(ex.ObjectName, ex.ObjectName + "  has been closed: " + ex.Message.ToString());
+			}
+			catch(InvalidOperationException ex) 
+			{
+				throw new InvalidOperationException("The TCPClient is not connected to a remote host: " + ex.Message.ToString());
+			}
+		}
+
+		/// <summary>
+		/// Reads the response from the tcp to the sent message
+		/// </summary>
+		/// <param name="MsgConfigVersion">Message config version</param>
+		/// <param name="envelopStart">Start envelop (the string '<B>VT</B>\x0B')</param>
+		/// <param name="envelopEnd">End envelop (the string '<B>FS CR</B>\x1C\x0D')</param>
+		/// <returns></returns>
+		Message IClientConnection.ReadResponse(string MsgConfigVersion, byte[] envelopStart, byte[] envelopEnd)
+		{
+			return MLPParser.ReadMessage(this, MsgConfigVersion, envelopStart, envelopEnd);
+		}
+
+		/// <summary>
+		/// Makes sure that the tcp object has been diposed
+		/// </summary>
+		void IDisposable.Dispose()
+		{
+			if(_tcpClient != null)
+			{
+				_tcpClient.Close();
+				_tcpClient = null;
+			}
+		}
+	}
+}
