@@ -402,6 +402,22 @@ namespace HL7MSG
 
 
 		/// <summary>
+		/// Turns a separator setting of hex byte tokens, as the envelope settings use them, into
+		/// its text: "0xD" gives "\r".
+		/// </summary>
+		/// <param name="setting">Space separated hex byte tokens</param>
+		/// <returns>The separator text</returns>
+		public static string GetSegmentSeparator(string setting)
+		{
+			string separator = "";
+			foreach(string token in setting.Split(new char[] {' '}, StringSplitOptions.RemoveEmptyEntries))
+			{
+				separator += (char)Convert.ToByte(token, 16);
+			}
+			return separator;
+		}
+
+		/// <summary>
 		/// Class constructor
 		/// </summary>
 		/// <param name="config">The configuration name to load</param>

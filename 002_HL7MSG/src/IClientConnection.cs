@@ -9,5 +9,8 @@ namespace HL7MSG
     {
         void SendRequest(Message msg, byte[] envelopStart, byte[] envelopEnd);
         Message ReadResponse(string MsgConfigVersion, byte[] envelopStart, byte[] envelopEnd);
+        void SendRequest(IHL7.IMessage msg, byte[] envelopStart, byte[] envelopEnd, int maxMessageLength);
+        void SendRequest(string text, byte[] envelopStart, byte[] envelopEnd, int maxMessageLength);
+        IHL7.IMessage ReadResponse(ConfigurationHandler config, byte[] envelopStart, byte[] envelopEnd, ref string response);
     }
 }

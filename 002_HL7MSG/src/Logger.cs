@@ -25,6 +25,31 @@ namespace HL7MSG
 		private static EventLog mLog;
 
         /// <summary>
+        /// Handler of the LogEvent event.
+        /// </summary>
+        public delegate void LogEventHandler(LogEventArgs e);
+
+        /// <summary>
+        /// Raised for every entry written to the event log.
+        /// </summary>
+        public static event LogEventHandler LogEvent;
+
+        /// <summary>
+        /// The type and text of a written entry.
+        /// </summary>
+        public class LogEventArgs : EventArgs
+        {
+            public EventLogEntryType Type { get; private set; }
+            public string Message { get; private set; }
+
+            public LogEventArgs(EventLogEntryType type, string message)
+            {
+                Type = type;
+                Message = message;
+            }
+        }
+
+        /// <summary>
         /// Sets and gets the event log.
         /// </summary>
         public static bool Started 
@@ -95,6 +120,11 @@ namespace HL7MSG
 					//Write information to the local event log
 					mLog.WriteEntry( message , eventLogEntryType );
 					}catch(Exception ex){ throw ex; }
+				}
+				LogEventHandler handler = LogEvent;
+				if( handler != null )
+				{
+					handler( new LogEventArgs( eventLogEntryType, message ) );
 				}
 			}
 		}

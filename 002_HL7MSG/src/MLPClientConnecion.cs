@@ -45,6 +45,15 @@ namespace HL7MSG
 			{
 				buffer = MLPParser.Message2Wire(msg, _envelopStart, _envelopEnd);
 			}
+			Write(buffer);
+		}
+
+		/// <summary>
+		/// Writes framed bytes to the socket
+		/// </summary>
+		/// <param name="buffer">The bytes to write</param>
+		private void Write(byte[] buffer)
+		{
 			try
 			{
 				_tcpClient.GetStream().Write(buffer, 0, buffer.Length);
@@ -57,6 +66,45 @@ namespace HL7MSG
 			{
 				throw new InvalidOperationException("The TCPClient is not connected to a remote host: " + ex.Message.ToString());
 			}
+		}
+
+		/// <summary>
+		/// Sends a message framed in a buffer of at most maxMessageLength bytes
+		/// </summary>
+		void IClientConnection.SendRequest(IHL7.IMessage msg, byte[] envelopStart, byte[] envelopEnd, int maxMessageLength)
+		{
+			Write(MLPParser.Message2Wire((Message)msg, envelopStart, envelopEnd, maxMessageLength));
+		}
+
+		/// <summary>
+		/// Sends a text as it is, framed, in at most maxMessageLength bytes
+		/// </summary>
+		void IClientConnection.SendRequest(string text, byte[] envelopStart, byte[] envelopEnd, int maxMessageLength)
+		{
+			byte[] data = System.Text.Encoding.Default.GetBytes(text);
+			byte[] buffer = new byte[envelopStart.Length + data.Length + envelopEnd.Length];
+			if(buffer.Length > maxMessageLength)
+			{
+				throw new ApplicationException("The message needs " + buffer.Length + " bytes, more than the maximum message length " + maxMessageLength);
+			}
+			envelopStart.CopyTo(buffer, 0);
+			data.CopyTo(buffer, envelopStart.Length);
+			envelopEnd.CopyTo(buffer, envelopStart.Length + data.Length);
+			Write(buffer);
+		}
+
+		/// <summary>
+		/// Reads the response, parsed with the configured version; its text goes to response
+		/// </summary>
+		/// <returns>The response, or null when nothing came back</returns>
+		IHL7.IMessage IClientConnection.ReadResponse(ConfigurationHandler config, byte[] envelopStart, byte[] envelopEnd, ref string response)
+		{
+			Message msg = MLPParser.ReadMessage(this, config.MessagesVersion, envelopStart, envelopEnd);
+			if(msg != null)
+			{
+				response = msg.ToString();
+			}
+			return msg;
 		}
 
 		/// <summary>

@@ -90,17 +90,18 @@ namespace HL7MSG
 		/// <param name="msg">The message that will be serialized</param>
 		/// <param name="_envelopStart">The string value of the envelop start</param>
 		/// <param name="_envelopEnd">The string value of the envlop end</param>
+		/// <param name="maxLength">The size of the buffer, envelopes included</param>
 		/// <returns>The serialized byte array of the message</returns>
-		public static byte[] Message2Wire(Message msg, byte[] _envelopStart, byte[] _envelopEnd)
+		public static byte[] Message2Wire(Message msg, byte[] _envelopStart, byte[] _envelopEnd, int maxLength = MSG_MAX_LENGTH)
 		{
-			byte[] res = new byte[MSG_MAX_LENGTH];
+			byte[] res = new byte[maxLength];
 			_envelopStart.CopyTo(res, 0);
 			int len;
 			unsafe
 			{
 				fixed(byte *hl7_bytes = res)
 				{
-					len = msg.WriteHL7Message(hl7_bytes + _envelopStart.Length, MSG_MAX_LENGTH - _envelopStart.Length);
+					len = msg.WriteHL7Message(hl7_bytes + _envelopStart.Length, maxLength - _envelopStart.Length);
 				}
 			}
 			_envelopEnd.CopyTo(res, _envelopStart.Length + len);
@@ -168,7 +169,7 @@ namespace HL7MSG
 
 			if(bytesRead == 0) return null;
 
-			_msgVers = MsgConfigVersion;
+			MsgVersion = MsgConfigVersion;
 			int count = bytesRead;
 
 			int msg_end = -1;
