@@ -1,4 +1,6 @@
-partial class MessageEditor
+namespace CommonControls;
+
+partial class MessageView
 {
     /// <summary>
     /// Required designer variable.

@@ -10,11 +10,14 @@ using System.Drawing;
 using HL7MSG;
 using HL7Library;
 using IHL7;
+using HL7Sender;
+
+namespace CommonControls;
 
 /// <summary>
 /// Contains main message editing controls and functionality
 /// </summary>
-public partial class MessageEditor : UserControl
+public partial class MessageView : UserControl
 {
     #region Variable
 
@@ -130,7 +133,7 @@ public partial class MessageEditor : UserControl
     /// <summary>
     /// Default Contructor
     /// </summary>
-    public MessageEditor()
+    public MessageView()
     {
         InitializeComponent();
         _segNodes = new List<TreeNode>();
@@ -138,22 +141,22 @@ public partial class MessageEditor : UserControl
 
 
     /// <summary>
-    /// Create new messages based on flavor name and message version 
+    /// Create new messages based on message version and segment separator
     /// </summary>
-    /// <param name="PathToFlavor">Path to flavor files</param>
     /// <param name="MsgVersion">Message version</param>
-    public void StartNewMessage(string PathToFlavor, string MsgVersion)
+    /// <param name="SegmentSeparator">Segment separator charecter</param>
+    public void StartNewMessage(string MsgVersion, string SegmentSeparator)
     {
-        _PathToFlavor = PathToFlavor;
+        _SegmentSeparator = SegmentSeparator;
         _MsgVersion = MsgVersion;
 
         HL7Library.FlavorFactory.CreateFlavor(_PathToFlavor, _MsgVersion, _SegmentSeparator);
 
         // Detached so that clearing the box does not start a parse.
         txtMessage.TextChanged -= txtMessage_TextChanged;
-        // The file name is a plain concatenation, so PathToFlavor must end with a directory
+        // The file name is a plain concatenation, so _PathToFlavor must end with a directory
         // separator.
-        segParser = new SegmentsListParser(PathToFlavor + "segDefs" + MsgVersion);
+        segParser = new SegmentsListParser(_PathToFlavor + "segDefs" + MsgVersion);
         txtMessage.Text = "";
         CurrCompStart = 1;
         CurrCompLength = 0;
@@ -175,10 +178,14 @@ public partial class MessageEditor : UserControl
     /// <param name="MessageText">Message to edit</param>
     /// <param name="PathToFlavor">Path to flavor files</param>
     /// <param name="MsgVersion">Mesage version</param>
-    public void LoadMessage(string MessageText, string PathToFlavor, string MsgVersion)
+    /// <param name="SegmentSeparator">Segment separator charecter</param>
+    /// <param name="Option1">Taken from the callers; it changes nothing</param>
+    /// <param name="Option2">Taken from the callers; it changes nothing</param>
+    public void LoadMessage(string MessageText, string PathToFlavor, string MsgVersion, string SegmentSeparator, bool Option1, bool Option2)
     {
         _PathToFlavor = PathToFlavor;
         _MsgVersion = MsgVersion;
+        _SegmentSeparator = SegmentSeparator;
 
       
         txtMessage.TextChanged -= this.txtMessage_TextChanged;
@@ -1389,10 +1396,12 @@ public partial class MessageEditor : UserControl
     /// </summary>
     /// <param name="PathToFlavor">Path to flavor fuiles</param>
     /// <param name="MsgVersion">Message version</param>
-    public void MessageEditorInit(string PathToFlavor, string MsgVersion)
+    /// <param name="SegmentSeparator">Segment separator charecter</param>
+    public void MessageViewInit(string PathToFlavor, string MsgVersion, string SegmentSeparator)
     {
         _PathToFlavor = PathToFlavor;
         _MsgVersion = MsgVersion;
+        _SegmentSeparator = SegmentSeparator;
         HL7Library.FlavorFactory.CreateFlavor(_PathToFlavor, _MsgVersion, _SegmentSeparator);
 
         // segment parser

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using HL7MSG;
 using CommonControls;
+using RISSimulator;
 
 namespace HL7Sender
 {

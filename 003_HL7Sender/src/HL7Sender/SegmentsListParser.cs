@@ -37,6 +37,14 @@ namespace HL7Sender
             return false;
         }
 
+        /// <summary>
+        /// Reads the rules file again, so segments appended to it are known.
+        /// </summary>
+        public void Reload()
+        {
+            ReadSegments();
+        }
+
         private void ReadSegments()
         {
             StreamReader sr = null;
