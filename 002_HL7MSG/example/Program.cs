@@ -18,7 +18,7 @@ namespace HL7MSGExample
             Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
             ConfigurationHandler settings = new ConfigurationHandler(config);
             InboundThread inbound = new InboundThread(new PrintingProcessor(), config);
-            OutboundThread outbound = new OutboundThread(new MemoryQueue(args), config);
+            OutboundThread outbound = new OutboundThread(new MemoryQueue(config, args), config);
             inbound.Start();
             outbound.Start();
             Console.WriteLine("Listening on port " + settings.ListenerPort + ", sending to " + settings.Host + ":" +
@@ -48,9 +48,11 @@ namespace HL7MSGExample
     public class MemoryQueue : IMessageCreator
     {
         private List<QueueRow> _rows = new List<QueueRow>();
+        private Configuration _config;
 
-        public MemoryQueue(string[] eventTypes)
+        public MemoryQueue(Configuration config, string[] eventTypes)
         {
+            _config = config;
             foreach (string eventType in eventTypes)
             {
                 _rows.Add(new QueueRow { Id = _rows.Count + 1, Status = MessageStatus.Ready, Creation_date = DateTime.Now,
@@ -74,7 +76,7 @@ namespace HL7MSGExample
         /// </summary>
         public Message Create(string EventType, string StartTable, string StartField, long StartValue, string MessageControlID)
         {
-            ConfigurationHandler settings = new ConfigurationHandler(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None));
+            ConfigurationHandler settings = new ConfigurationHandler(_config);
             string path = Environment.GetCommandLineArgs()[0];
             path = path.Remove(path.LastIndexOf("\\") + 1);
             string now = DateTime.Now.ToString("yyyyMMddHHmmss");
