@@ -150,6 +150,7 @@ public class HL7SenderTests : IDisposable
 		RISSimulatorInfoList list = new RISSimulatorInfoList();
 		RISSimulatorFrm simulator = new RISSimulatorFrm(null, list);
 		simulator.Show();
+		Find<TextBox>(simulator, "txtInternalID").Text = "4711";
 		Find<TextBox>(simulator, "txtLastName").Text = "Roe";
 		Find<TextBox>(simulator, "txtFirstName").Text = "Jane";
 		Find<TextBox>(simulator, "txtFinding").Text = "No fracture";
@@ -172,7 +173,7 @@ public class HL7SenderTests : IDisposable
 		}
 		Assert.Equal("Message is valid", Status);
 		string message = _view.GetAllMessagesText()[0];
-		Assert.Contains("\rPID|1||000000||Roe^Jane^|", message);
+		Assert.Contains("\rPID|1||4711||Roe^Jane^|", message);
 		Assert.Contains("\r" + expected, message);
 		Assert.Equal(template == "ORUR01", message.Contains("|Finding: No fracture|"));
 		Assert.Matches(@"^MSH\|\^~\\&\|HL7\|FAC\|\w+\|Test\|\d{12}\|", message);

@@ -13,7 +13,7 @@ namespace HL7Sender
             Button btnOK = new Button();
             lblName.Location = new System.Drawing.Point(12, 12);
             lblName.Size = new System.Drawing.Size(260, 40);
-            lblName.Text = Application.ProductName + "\r\nVersion " + Application.ProductVersion;
+            lblName.Text = Application.ProductName + "\r\nVersion " + typeof(About).Assembly.GetName().Version;
             btnOK.DialogResult = DialogResult.OK;
             btnOK.Location = new System.Drawing.Point(197, 60);
             btnOK.Text = "OK";
