@@ -160,8 +160,7 @@ internal class RuleNode
 	public static RuleNode Parse(string text, string where)
 	{
 		int pos = 0;
-		RuleNode root = ParseGroup(text, ref pos, '\0', where);
-		return root;
+		return ParseGroup(text, ref pos, '\0', where);
 	}
 
 	private static RuleNode ParseGroup(string text, ref int pos, char close, string where)
