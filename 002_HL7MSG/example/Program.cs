@@ -49,10 +49,14 @@ namespace HL7MSGExample
     {
         private List<QueueRow> _rows = new List<QueueRow>();
         private Configuration _config;
+        private Flavor _flavor;
 
         public MemoryQueue(Configuration config, string[] eventTypes)
         {
             _config = config;
+            string path = Environment.GetCommandLineArgs()[0];
+            path = path.Remove(path.LastIndexOf("\\") + 1);
+            _flavor = new Flavor(path, new ConfigurationHandler(config).MessagesVersion);
             foreach (string eventType in eventTypes)
             {
                 _rows.Add(new QueueRow { Id = _rows.Count + 1, Status = MessageStatus.Ready, Creation_date = DateTime.Now,
@@ -77,11 +81,9 @@ namespace HL7MSGExample
         public Message Create(string EventType, string StartTable, string StartField, long StartValue, string MessageControlID)
         {
             ConfigurationHandler settings = new ConfigurationHandler(_config);
-            string path = Environment.GetCommandLineArgs()[0];
-            path = path.Remove(path.LastIndexOf("\\") + 1);
             string now = DateTime.Now.ToString("yyyyMMddHHmmss");
 
-            Message msg = new Message(new Flavor(path, settings.MessagesVersion));
+            Message msg = new Message(_flavor);
             msg.InsertSegment("MSH");
             msg.PutField("|", 1, 0);
             msg.PutField("^~\\&", 2, 0);
