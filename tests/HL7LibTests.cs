@@ -28,6 +28,10 @@ public class HL7LibTests
 		Assert.Equal("PV1", msg.ReadNextSegment());
 		Assert.Equal("", msg.ReadNextSegment());
 		Assert.Equal(TestData.Adt, msg.ToString());
+
+		Message byVersion = new Message(new Flavor(".231"));
+		byVersion.Read(TestData.Adt);
+		Assert.Equal("ADT^A01", byVersion.GetMessageType());
 	}
 
 	[Theory]

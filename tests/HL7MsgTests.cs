@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml;
 using HL7LIB;
 using HL7MSG;
@@ -62,6 +64,33 @@ public class HL7MsgTests
 		}
 	}
 
+	/// <summary>The example's queue, failing to store the first row that is done.</summary>
+	class FailingStoreQueue : IMessageCreator
+	{
+		public MemoryQueue Queue;
+		private bool _failed;
+
+		public Message Create(string EventType, string StartTable, string StartField, long StartValue, string MessageControlID)
+		{
+			return Queue.Create(EventType, StartTable, StartField, StartValue, MessageControlID);
+		}
+
+		public List<QueueRow> GetMessagesQueue()
+		{
+			return Queue.GetMessagesQueue();
+		}
+
+		public void UpdateQueueRow(QueueRow rowToUpdate)
+		{
+			if (rowToUpdate.Status == MessageStatus.Done && !_failed)
+			{
+				_failed = true;
+				throw new IOException("store unavailable");
+			}
+			Queue.UpdateQueueRow(rowToUpdate);
+		}
+	}
+
 	[Fact]
 	public void SenderMarksRowsDoneOrFailed()
 	{
@@ -77,6 +106,28 @@ public class HL7MsgTests
 			TestData.WaitFor(() => rows.TrueForAll(row => row.Status == MessageStatus.Done || row.Status == MessageStatus.Failed));
 			Assert.Equal(MessageStatus.Done, rows[0].Status);
 			Assert.Equal(MessageStatus.Failed, rows[1].Status);
+		}
+		finally
+		{
+			outbound.Stop();
+			inbound.Stop();
+		}
+	}
+
+	[Fact]
+	public void SenderStoresARowItCouldNotMarkDoneAsFailed()
+	{
+		Configuration config = TestData.Config();
+		FailingStoreQueue queue = new FailingStoreQueue { Queue = new MemoryQueue(config, new[] { "A01" }) };
+		QueueRow row = queue.GetMessagesQueue()[0];
+		InboundThread inbound = new InboundThread(new PrintingProcessor(), config);
+		OutboundThread outbound = new OutboundThread(queue, config);
+		inbound.Start();
+		outbound.Start();
+		try
+		{
+			TestData.WaitFor(() => row.Status == MessageStatus.Failed);
+			Assert.Contains("store unavailable", row.Last_error_message);
 		}
 		finally
 		{
@@ -152,30 +203,44 @@ public class HL7MsgTests
 	}
 
 	[Fact]
-	public void ClientRefusesTextLongerThanTheMaximum()
+	public void ClientRefusesTextOrMessagesLongerThanTheMaximum()
 	{
 		IClientConnection connection = new MLPClientConnecion(new TcpClient());
 		Assert.Throws<ApplicationException>(() => connection.SendRequest(new string('A', 100), TestData.Start, TestData.End, 100));
+		Assert.Throws<ApplicationException>(() => connection.SendRequest(TestData.Read(TestData.Adt), TestData.Start, TestData.End, TestData.Adt.Length + 2));
 	}
 
 	[Fact]
 	public void ServerReadsAnEnvelopeSplitOverReads()
 	{
 		byte[] message = Encoding.Default.GetBytes("\x0B" + TestData.Adt + "\x1C");
-		Message msg = ReadRequest(message, new byte[] { 0x0D });
+		Message msg = ReadRequest(".231", message, new byte[] { 0x0D });
 		Assert.Equal("ADT^A01", msg.GetMessageType());
 	}
 
 	[Fact]
-	public void ServerGivesUpWhenNoEndFitsTheBuffer()
+	public void ServerReadsWithTheRulesOfEachVersion()
 	{
-		byte[] message = Encoding.Default.GetBytes("\x0B" + new string('A', 17000));
-		ApplicationException ex = Assert.Throws<ApplicationException>(() => ReadRequest(message));
-		Assert.Contains("no end found", ex.Message);
+		File.Copy("segDefs.231", "segDefs.239", true);
+		File.WriteAllText("msgRules.239", File.ReadAllText("msgRules.231") + "ADTZ99;ADTA01\n");
+		byte[] message = Encoding.Default.GetBytes("\x0B" + TestData.Adt.Replace("ADT^A01", "ADT^Z99") + "\x1C\r");
+		Assert.Throws<ReadMessageException>(() => ReadRequest(".231", message));
+		Assert.Equal("ADT^Z99", ReadRequest("239", message).GetMessageType());
 	}
 
-	/// <summary>Writes the chunks one by one to a loopback socket and reads them with the server connection.</summary>
-	private static Message ReadRequest(params byte[][] chunks)
+	[Theory]
+	[InlineData(17000, "no end found")]
+	[InlineData(0, "closed")]
+	public void ServerGivesUpWhenNoEndCanCome(int filler, string error)
+	{
+		byte[] message = Encoding.Default.GetBytes("\x0B" + TestData.Adt + new string('A', filler));
+		Task<Message> read = Task.Run(() => ReadRequest(".231", message));
+		Assert.True(((IAsyncResult)read).AsyncWaitHandle.WaitOne(15000), "still reading");
+		Assert.Contains(error, Assert.IsType<ApplicationException>(read.Exception.InnerException).Message);
+	}
+
+	/// <summary>Writes the chunks one by one to a loopback socket, then closes its sending side, and reads them with the server connection.</summary>
+	private static Message ReadRequest(string version, params byte[][] chunks)
 	{
 		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 		listener.Start();
@@ -190,11 +255,12 @@ public class HL7MsgTests
 					client.GetStream().Write(chunk, 0, chunk.Length);
 					Thread.Sleep(200);
 				}
+				client.Client.Shutdown(SocketShutdown.Send);
 			});
 			writer.Start();
 			try
 			{
-				return ((IServerConnection)server).ReadRequest(".231", TestData.Start, TestData.End);
+				return ((IServerConnection)server).ReadRequest(version, TestData.Start, TestData.End);
 			}
 			finally
 			{

@@ -11,6 +11,9 @@ namespace HL7LIB
 			_flavor = null;
 			using (Flavor temp = new Flavor("", version))
 			{
+				// Takes over the loaded handle, so disposing the temporary flavor releases nothing.
+				_flavor = temp._flavor;
+				temp._flavor = null;
 			}
 		}
 		/// <summary>	Releases the native flavor. </summary>

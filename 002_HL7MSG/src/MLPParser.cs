@@ -101,7 +101,8 @@ namespace HL7MSG
 			{
 				fixed(byte *hl7_bytes = res)
 				{
-					len = msg.WriteHL7Message(hl7_bytes + _envelopStart.Length, maxLength - _envelopStart.Length);
+					// Room is left for the envelope end after the message.
+					len = msg.WriteHL7Message(hl7_bytes + _envelopStart.Length, maxLength - _envelopStart.Length - _envelopEnd.Length);
 				}
 			}
 			_envelopEnd.CopyTo(res, _envelopStart.Length + len);
@@ -179,6 +180,8 @@ namespace HL7MSG
 				while(count < data.Length)
 				{
 					bytesRead = stream.Read(data, count, data.Length - count);
+					if(bytesRead == 0)
+						throw new ApplicationException("The connection was closed before the message end was received");
 					if(count + bytesRead > envelopEnd.Length)
 					{
 						msg_end = FindEnvelopEnd(data, count, count + bytesRead, envelopEnd);

@@ -98,9 +98,15 @@ namespace HL7MSG
 		{
 			if(_socket != null)
 			{
-				_socket.Shutdown(SocketShutdown.Both);
-				_socket.Close();
-				_socket = null;
+				try
+				{
+					_socket.Shutdown(SocketShutdown.Both);
+				}
+				finally
+				{
+					_socket.Close();
+					_socket = null;
+				}
 			}
 		}
 	}

@@ -52,18 +52,22 @@ namespace HL7MSG
 			}
 			catch (ArgumentNullException argNullExp)
 			{
+				tcpClient.Close();
 				throw new ArgumentNullException(argNullExp.ParamName, argNullExp.ParamName + " is not between MinPort and MaxPort.: " + argNullExp.Message.ToString());
 			}
 			catch (ArgumentOutOfRangeException argOutRangeExp)
 			{
+				tcpClient.Close();
 				throw new ArgumentOutOfRangeException(argOutRangeExp.ParamName, argOutRangeExp.ParamName + " is out of range: " + argOutRangeExp.Message.ToString());
 			}
 			catch(ObjectDisposedException objDisposedExp)
 			{
+				tcpClient.Close();
 				throw new ObjectDisposedException(objDisposedExp.ObjectName, objDisposedExp.ObjectName + "  has been closed: " + objDisposedExp.Message.ToString());
 			}
 			catch (Exception exp)
 			{
+				tcpClient.Close();
 				throw new Exception("An error occurred while connecting: " + exp.Message.ToString());
 			}
 			
@@ -87,8 +91,14 @@ namespace HL7MSG
 			}
 			finally
 			{
-				//Disconction the host
-				tcpClient.Client.Disconnect(false);
+				//Disconction the host; a connection the remote side already reset is just closed
+				try
+				{
+					tcpClient.Client.Disconnect(false);
+				}
+				catch(SocketException)
+				{
+				}
 				//Close the client object
 				tcpClient.Close();
 			}
@@ -154,6 +164,8 @@ namespace HL7MSG
 			}
 			catch(Exception ex)
 			{
+				// The row was not stored, so it is still in the processing state
+				row.Status = MessageStatus.Processing;
 				throw new Exception("Error updating QueueStatus: " + ex.ToString());
 			}
 		}
@@ -217,6 +229,7 @@ namespace HL7MSG
 						_messageCreator.UpdateQueueRow(row);
 						throw ex;
 					}
+					Logger.Error(_ThreadName + ": " + ex.Message.ToString());
 				}
 			}
 		}
