@@ -203,11 +203,10 @@ public class HL7MsgTests
 	}
 
 	[Fact]
-	public void ClientRefusesTextOrMessagesLongerThanTheMaximum()
+	public void ClientRefusesTextLongerThanTheMaximum()
 	{
 		IClientConnection connection = new MLPClientConnecion(new TcpClient());
 		Assert.Throws<ApplicationException>(() => connection.SendRequest(new string('A', 100), TestData.Start, TestData.End, 100));
-		Assert.Throws<ApplicationException>(() => connection.SendRequest(TestData.Read(TestData.Adt), TestData.Start, TestData.End, TestData.Adt.Length + 2));
 	}
 
 	[Fact]

@@ -70,6 +70,11 @@ public class HL7SenderTests : IDisposable
 		Assert.Equal("ADTA01", rule.Text);
 		Assert.Equal(new[] { "MSH", "EVN", "PID", "PD1", "PV1", "OBX" }, rule.Nodes.Cast<TreeNode>().Select(node => node.Text));
 		Assert.Equal(19, rule.Nodes[0].Nodes.Count);
+
+		_view.StartNewMessage(".231", "\r");
+		Box.Text = TestData.Adt.Replace('\r', '\n');
+		Assert.Equal(TestData.Adt.Replace("\r", "\r\n"), Box.Text);
+		Assert.Equal("Message is valid", Status);
 	}
 
 	[Theory]
@@ -89,6 +94,10 @@ public class HL7SenderTests : IDisposable
 	public void FindsAndPlacesFieldText()
 	{
 		Assert.Equal("Doe^John^Q", _view.GetComponentText(3, 5));
+		Assert.Equal("", _view.GetComponentText(9, 1));
+		string before = Box.Text;
+		_view.PlaceTextToMessageBySegmentComponent(3, 20, "X");
+		Assert.Equal(before, Box.Text);
 		_view.PlaceTextToMessageBySegmentComponent(3, 5, "Roe^Jane");
 		Assert.Contains("\rPID|1||12345^^^HOSP&1.2.3&ISO~67890||Roe^Jane||19700101|M\r", _view.GetAllMessagesText()[0]);
 		Assert.Equal("Message is valid", Status);

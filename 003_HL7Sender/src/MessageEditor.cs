@@ -158,6 +158,8 @@ public partial class MessageView : UserControl
         // separator.
         segParser = new SegmentsListParser(_PathToFlavor + "segDefs" + MsgVersion);
         txtMessage.Text = "";
+        // As after MessageViewInit, the first text in the empty box is normalized.
+        _curText = "";
         CurrCompStart = 1;
         CurrCompLength = 0;
         _segNodes.Clear();
@@ -224,10 +226,12 @@ public partial class MessageView : UserControl
         {
             NewMsgText = NewMsgText.Replace(_SegmentSeparator, "\r");
         }
-        // Every segment break becomes "\r\n", runs of breaks collapse to one, and a '\n' not after
-        // '\r' is dropped. "A\rB\r\rC" gives "A\r\nB\r\nC", "A\r\n\r\nB" gives "A\r\nB" and "A\nB"
-        // gives "AB". The offset arithmetic in the Find methods and HandleCursor counts two
-        // characters per line break and depends on this.
+        // A bare '\n' is a line break too.
+        NewMsgText = NewMsgText.Replace("\r\n", "\r").Replace("\n", "\r");
+        // Every segment break becomes "\r\n" and runs of breaks collapse to one. "A\rB\r\rC" gives
+        // "A\r\nB\r\nC", "A\r\n\r\nB" gives "A\r\nB" and "A\nB" gives "A\r\nB". The offset arithmetic
+        // in the Find methods and HandleCursor counts two characters per line break and depends on
+        // this.
         StringBuilder sb = new StringBuilder();
         for (Int32 i = 0; i < NewMsgText.Length; i++)
         {
@@ -664,6 +668,7 @@ public partial class MessageView : UserControl
                     retStr = "Reload";
                     NotHandle = false;
                 }
+                dlg.Dispose();
             }
         }
 
@@ -719,10 +724,9 @@ public partial class MessageView : UserControl
             using (StreamReader sr = new StreamReader(MsgRulesFileName))
             {
                 string readFile = sr.ReadToEnd();
-                // An empty rules file makes this index throw, and the catch below leaves the file
-                // unchanged. A line break is added before the entry only when the file does not
-                // already end in one.
-                if (readFile[readFile.Length - 1] == '\r' | readFile[readFile.Length - 1] == '\n')
+                // A line break is added before the entry only when the file is not empty and does
+                // not already end in one.
+                if (readFile.Length == 0 || readFile[readFile.Length - 1] == '\r' | readFile[readFile.Length - 1] == '\n')
                 {
                     needSeparator = false;
                 }
@@ -734,8 +738,10 @@ public partial class MessageView : UserControl
                 sw.Write((needSeparator ? "\r\n" : "") + NewType + ";" + SubstituteType);
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            // Without the rule the message would fail again, so the reason is shown instead.
+            throw new ApplicationException("The message rules file was not updated: " + ex.Message);
         }
     }
 
@@ -1042,7 +1048,7 @@ public partial class MessageView : UserControl
     /// <param name="e">Clicked node data</param>
     private void tvStruct_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
     {
-        if (e.Node.Tag != null)
+        if (e.Node.Tag != null && e.Node.Tag.ToString() != "")
         {
             tvStruct.SelectedNode = e.Node;
             // The selection is applied on the next tmrMain tick, after the tree has finished
@@ -1050,7 +1056,7 @@ public partial class MessageView : UserControl
             tmrMain.Start();
             return;
         }
-        // A node without a tag moves the caret to the start.
+        // A node without a tag, or with an empty one, moves the caret to the start.
         txtMessage.SelectionStart = 0;
         txtMessage.SelectionLength = 0;
         txtMessage.ScrollToCaret();
@@ -1061,7 +1067,8 @@ public partial class MessageView : UserControl
     /// </summary>
     /// <param name="SegNum">Segment number</param>
     /// <param name="ComNum">Component number</param>
-    void FindComponentInTextBox(int SegNum, int ComNum)
+    /// <returns>false when the text has no such component</returns>
+    bool FindComponentInTextBox(int SegNum, int ComNum)
     {
 
         int textLength = 0;
@@ -1094,14 +1101,15 @@ public partial class MessageView : UserControl
                         txtMessage.SelectionLength = fl[j].Length;
                         txtMessage.ScrollToCaret();
                         txtMessage.Focus();
-                        return;
+                        return true;
                     }
                 }
                 // A ComNum at or past the field count selects nothing and keeps the previous
                 // selection.
-                return;
+                return false;
             }
         }
+        return false;
     }
 
     /// <summary>
@@ -1130,7 +1138,8 @@ public partial class MessageView : UserControl
             }
             else
             {
-                if (i + 1 > BlockEnd)
+                // Ends after the block's last segment, before any blank line that follows it.
+                if (Seg > BlockEnd || Seg == BlockEnd && txtMessage.Lines[i] == "")
                 {
                     break;
                 }
@@ -1251,17 +1260,18 @@ public partial class MessageView : UserControl
 
     public void PlaceTextToMessageBySegmentComponent(Int32 SegNum, Int32 ComNum, String Value)
     {
-        // Value replaces whatever is selected at this point, so an unmatched position overwrites
-        // the previous selection. The change fires TextChanged and the tree is rebuilt.
-        FindComponentInTextBox(SegNum, ComNum);
-        txtMessage.SelectedText = Value;
+        // Value replaces the component, and a position that is not in the text changes nothing.
+        // The change fires TextChanged and the tree is rebuilt.
+        if (FindComponentInTextBox(SegNum, ComNum))
+        {
+            txtMessage.SelectedText = Value;
+        }
     }
 
     public string GetComponentText(Int32 SegNum, Int32 ComNum)
     {
-        // If no component matches, the previous selection is returned.
-        FindComponentInTextBox(SegNum, ComNum);
-        return txtMessage.SelectedText;
+        // If no component matches, the text is empty.
+        return FindComponentInTextBox(SegNum, ComNum) ? txtMessage.SelectedText : "";
     }
 
     /// <summary>
@@ -1339,9 +1349,8 @@ public partial class MessageView : UserControl
             }
             else
             {
-                // The last field is not scanned. A caret inside it leaves check at 0, and the
-                // segment node is selected.
-                for (int j = 0; j < fl.Length - 1; j++)
+                // A caret in the segment name leaves check at 0, and the segment node is selected.
+                for (int j = 0; j < fl.Length; j++)
                 {
                     // In "PID|1|12345" starting at offset 0, caret 3 stays in field 0 and selects
                     // the segment node. Caret 4 gives check 1, with CurrCompStart 4 and
@@ -1485,6 +1494,7 @@ public partial class MessageView : UserControl
         // Takes effect on the next parse; call UpdateMessage to re-parse the current text.
         _SegmentSeparator = SegmentSeparator;
         HL7Library.FlavorFactory.CreateFlavor(_PathToFlavor, _MsgVersion, _SegmentSeparator);
+        segParser = new SegmentsListParser(_PathToFlavor + "segDefs" + _MsgVersion);
     }
 
     /// <summary>

@@ -721,8 +721,11 @@ namespace HL7Sender
         private bool OpenConnection()
         {
             // Refreshes port and timeouts from the text boxes, because OpenConnection is also
-            // called directly by the Open Connection button.
-            CheckValuesBeforeSend();
+            // called directly by the Open Connection button; a wrong value opens nothing.
+            if (!CheckValuesBeforeSend())
+            {
+                return false;
+            }
             bool connectionOpenned = false;
             if (tcp_client == null)
             {
@@ -774,10 +777,14 @@ namespace HL7Sender
                 connectionOpenned = true;
             }
 
-            // A TcpClient whose Connect threw is dropped here; otherwise a later call would find
-            // it non-null and treat it as open.
+            // A TcpClient whose Connect threw is closed and dropped here; otherwise a later call
+            // would find it non-null and treat it as open.
             if (!connectionOpenned)
             {
+                if (tcp_client != null)
+                {
+                    tcp_client.Close();
+                }
                 tcp_client = null;
             }
             return connectionOpenned;
@@ -942,7 +949,7 @@ namespace HL7Sender
                 }
                 // Several messages are wrapped in one HL7MessagesSet element because an XML
                 // document needs a single root.
-                if (messageTexts.Length > 1)
+                if (messageTexts != null && messageTexts.Length > 1)
                 {
                     fullCont = "<HL7MessagesSet>" + fullCont + "</HL7MessagesSet>";
                 }
@@ -999,7 +1006,11 @@ namespace HL7Sender
             // a substring match on the whole path.
             if (CurrentFilePath.ToLower().Contains(".xml"))
             {
-                SaveAsXMLV2(CurrentFilePath);
+                // A save that failed keeps the edited flag, so closing still asks.
+                if (!SaveAsXMLV2(CurrentFilePath))
+                {
+                    return;
+                }
                 Edited = false;
                 messageEditor.Edited = false;
                 this.Text = this.Text.Replace("*", "");
@@ -1331,6 +1342,11 @@ namespace HL7Sender
             try
             {
                 cbMessageConfiguratuionVersions.SelectedItem = ".231";
+                // Setting an item that is not in the list leaves the selection as it was.
+                if (!".231".Equals(cbMessageConfiguratuionVersions.SelectedItem))
+                {
+                    throw new ApplicationException();
+                }
             }
             catch (Exception)
             {
@@ -1577,7 +1593,8 @@ namespace HL7Sender
             }
         }
 
-        private void SaveAsXMLV2(string PathToXml)
+        /// <returns>false when the message could not be saved</returns>
+        private bool SaveAsXMLV2(string PathToXml)
         {
             try
             {
@@ -1602,7 +1619,7 @@ namespace HL7Sender
                         fullCont += tempCont;
                     }
                 }
-                if (messageTexts.Length > 1)
+                if (messageTexts != null && messageTexts.Length > 1)
                 {
                     fullCont = "<HL7MessagesSet>" + fullCont + "</HL7MessagesSet>";
                 }
@@ -1610,11 +1627,13 @@ namespace HL7Sender
 
                 xd.Save(PathToXml);
                 messageEditor.ResetSelection();
+                return true;
             }
             catch (Exception exc)
             {
                 MessageBox.Show("Message is not valid!!!\r\n" + exc.Message,
                     "Save XML", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return false;
             }
         }
 

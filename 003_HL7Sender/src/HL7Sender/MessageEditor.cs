@@ -105,6 +105,7 @@ namespace HL7Sender
             {
                 MyNode = new TreeNode();
                 MyNode.Tag = "";
+                int FldNum = _CurFldNum;
 
                 if (!ChildNode.InnerXml.Contains("<"))
                 {
@@ -133,7 +134,7 @@ namespace HL7Sender
                 {
                     MyNode.Text = ChildNode.Name;
                     // A group node restarts field numbering, so fields are counted from 1 within
-                    // each segment.
+                    // each segment, and the parts of a composite field from 1 within the field.
                     _CurFldNum = 1;
                 }
                 parTreeViewNode.Nodes.Add(MyNode);
@@ -159,6 +160,11 @@ namespace HL7Sender
                     }
 
                     LoadNodeToTreeView(MyNode, ChildNode, MyXPath);
+                    // A composite field inside a segment counts as one field of that segment.
+                    if (!segParser.IsSegmentInList(ChildNode.Name))
+                    {
+                        _CurFldNum = FldNum + 1;
+                    }
                 }
             }
         }
@@ -210,7 +216,8 @@ namespace HL7Sender
 
         private void tvStruct_NodeMouseClick(object sender, TreeNodeMouseClickEventArgs e)
         {
-            if (e.Node.Tag != null)
+            // A node with an empty tag, such as a group without segments, has no place in the text.
+            if (e.Node.Tag != null && e.Node.Tag.ToString() != "")
             {
                 tvStruct.SelectedNode = e.Node;
                 // The text is selected from the timer tick rather than here, so the move happens
@@ -393,9 +400,8 @@ namespace HL7Sender
                 string[] LinesTemp = txtMessage.Lines[IndexSegment].Split('|');
                 int IndexFld = 0;
                 
-                // The last field is never tested, so a caret there leaves IndexFld at 0 and
-                // selects the segment node.
-                for (int j = 0; j < LinesTemp.Length - 1; j++)
+                // A caret in the segment name leaves IndexFld at 0 and selects the segment node.
+                for (int j = 0; j < LinesTemp.Length; j++)
                 {
                     if (CursorPosition <= CurrPos + LinesTemp[j].Length)
                     {

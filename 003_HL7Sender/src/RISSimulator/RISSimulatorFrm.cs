@@ -108,7 +108,7 @@ namespace RISSimulator
             {
                 // Seconds since midnight with the decimal point removed. For example, 3723.456
                 // gives "3723456".
-                this._RISList.AddNewValue(5, 0x13, DateTime.Now.TimeOfDay.TotalSeconds.ToString().Replace(".", ""));
+                this._RISList.AddNewValue(5, 0x13, DateTime.Now.TimeOfDay.TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(".", ""));
             }
             this._RISList.AddNewValue(5, 0x18, this.cbDepartment.Text);
             this._RISList.AddNewValue(5, 30, this.txtTransportMode.Text.Trim());
