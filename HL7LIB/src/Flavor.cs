@@ -28,7 +28,7 @@ namespace HL7LIB
 			// repeated Dispose calls are harmless.
 			if (this._flavor != null)
 			{
-				Int32 x= Module1.HL7Drop(this._flavor);
+				Module1.HL7Drop(this._flavor);
 				this._flavor = null;
 			}
 		}

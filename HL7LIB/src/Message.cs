@@ -26,7 +26,7 @@ namespace HL7LIB
 			// Nulling the handle after the free means later Dispose calls do nothing.
 			if (this._msg != null)
 			{
-				Int32 x= Module1.HL7Free(this._msg);
+				Module1.HL7Free(this._msg);
 				this._msg = null;
 			}
 		}
@@ -134,38 +134,28 @@ namespace HL7LIB
 
 		unsafe public Int32 GetNumberOFFields()
 		{
-			Int32 nuffink = Module1.HL7GetNmbrOfFlds(this._msg);
-			return nuffink;
+			return Module1.HL7GetNmbrOfFlds(this._msg);
 		}
 
 		unsafe public string ReadFieldValue(Int32 i)
 		{
-			string value=null;
-			string retval;
 			SByte *fieldvalue = Module1.HL7GetFld(this._msg, i, 0);
 			// The managed string copies the native characters, so the value stays valid after the
 			// message is freed.
-			value = new string(fieldvalue);
-			retval = value;
-			return retval;
+			return new string(fieldvalue);
 		}
 
 		unsafe public string ReadComponentValue(Int32 FieldNum, Int32 RepNum, Int32 CompNum, Int32 StructOnly)
 		{
-			string value=null;
-			string retval;
 			SByte *ComponentValue = Module1.HL7GetComp(this._msg, FieldNum, RepNum, CompNum, StructOnly);
-			value = new string(ComponentValue);
-			retval = value;
-			return retval;
+			return new string(ComponentValue);
 		}
 
 		unsafe public string GetMessageType()
 		{
 			// The type is read from a fixed offset in the native message and is only meaningful
 			// after a successful Read.
-			string type = new string((SByte*) this._msg + 28);
-			return type;
+			return new string((SByte*) this._msg + 28);
 		}
 		protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]bool disposing) 
 		{
