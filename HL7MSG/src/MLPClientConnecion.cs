@@ -36,16 +36,7 @@ namespace HL7MSG
 		/// <param name="_envelopEnd">End envelop (the string '<B>FS CR</B>\x1C\x0D')</param>
 		void IClientConnection.SendRequest(Message msg , byte[] _envelopStart, byte[] _envelopEnd)
 		{
-			byte[] buffer = null;
-			if(_envelopStart == null)
-			{
-				buffer = MLPParser.Message2Wire(msg, _envelopStart, _envelopEnd);
-			}
-			else
-			{
-				buffer = MLPParser.Message2Wire(msg, _envelopStart, _envelopEnd);
-			}
-			Write(buffer);
+			Write(MLPParser.Message2Wire(msg, _envelopStart, _envelopEnd));
 		}
 
 		/// <summary>

@@ -122,7 +122,7 @@ namespace HL7MSG
 		/// <param name="start">The gap between the end of the envelop start and the end of the message</param>
 		/// <param name="end">The index in which to stop reading from the array</param>
 		/// <returns>The message object</returns>
-		public static Message Wire2Message2(byte[] data, int start, int end)
+		public static Message Wire2Message(byte[] data, int start, int end)
 		{
 			if(data == null || start < 0 || end >= data.Length || end - start + 1 < 0)
 				throw new ApplicationException("Message boundaries are outside the received data");
@@ -189,7 +189,7 @@ namespace HL7MSG
 					count += bytesRead;
 					if(msg_end > 0)
 					{
-						Message msg = Wire2Message2(data, envelopStart.Length, msg_end);
+						Message msg = Wire2Message(data, envelopStart.Length, msg_end);
 						if(msg == null)
 							throw new ApplicationException("Failed to parse message: " + data.ToString());
 						return msg;
