@@ -94,35 +94,35 @@ namespace RISSimulator
             this._RISList.AddNewValue(2, 5, this.txtLastName.Text.Trim() + @"^" + this.txtFirstName.Text.Trim() + @"^" + this.txtMiddleInitial.Text.Trim());
             this._RISList.AddNewValue(2, 7, this.dtpBirthDate.Value.ToString("yyyyMMdd"));
             this._RISList.AddNewValue(2, 8, this.cbSex.Text.Trim());
-            this._RISList.AddNewValue(2, 0x13, this.txtSSN.Text.Trim());
+            this._RISList.AddNewValue(2, 19, this.txtSSN.Text.Trim());
             this._RISList.AddNewValue(3, 8, this.txtRefDocNum.Text.Trim() + @"^" + this.txtRefDocLN.Text.Trim() + @"^" + this.txtRefDocFN.Text.Trim());
-            // An empty department falls back to RA for this identifier only; the field set at 0x18
+            // An empty department falls back to RA for this identifier only; the field set at 24
             // below keeps the raw, possibly empty, text.
-            string str2 = (this.cbDepartment.Text == string.Empty) ? "RA" : this.cbDepartment.Text;
+            string department = (this.cbDepartment.Text == string.Empty) ? "RA" : this.cbDepartment.Text;
             // The same value goes to both entries below, so they always match. For example,
             // department CT gives "CT" followed by today's yyyyMMdd.
-            string str = str2 + DateTime.Now.ToString("yyyyMMdd");
-            this._RISList.AddNewValue(4, 3, str);
-            this._RISList.AddNewValue(5, 3, str);
+            string orderNumber = department + DateTime.Now.ToString("yyyyMMdd");
+            this._RISList.AddNewValue(4, 3, orderNumber);
+            this._RISList.AddNewValue(5, 3, orderNumber);
             if (!WithResults)
             {
                 // Seconds since midnight with the decimal point removed. For example, 3723.456
                 // gives "3723456".
-                this._RISList.AddNewValue(5, 0x13, DateTime.Now.TimeOfDay.TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(".", ""));
+                this._RISList.AddNewValue(5, 19, DateTime.Now.TimeOfDay.TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture).Replace(".", ""));
             }
-            this._RISList.AddNewValue(5, 0x18, this.cbDepartment.Text);
+            this._RISList.AddNewValue(5, 24, this.cbDepartment.Text);
             this._RISList.AddNewValue(5, 30, this.txtTransportMode.Text.Trim());
             // Line breaks become spaces so the text stays on one line.
-            this._RISList.AddNewValue(5, 0x1f, this.txtReason.Text.Trim().Replace("\r\n", " "));
+            this._RISList.AddNewValue(5, 31, this.txtReason.Text.Trim().Replace("\r\n", " "));
             // The mask's colon is excluded from Text. A partly typed time is right-padded with
             // zeros to four digits, so "93" gives "9300".
-            string str3 = this.txtTime.Text;
-            int num = 4 - str3.Length;
-            for (int i = 1; i <= num; i++)
+            string time = this.txtTime.Text;
+            int missingDigits = 4 - time.Length;
+            for (int i = 1; i <= missingDigits; i++)
             {
-                str3 = str3 + "0";
+                time = time + "0";
             }
-            this._RISList.AddNewValue(5, 0x24, this.dtpDate.Value.ToString("yyyyMMdd") + str3);
+            this._RISList.AddNewValue(5, 36, this.dtpDate.Value.ToString("yyyyMMdd") + time);
             if (!WithResults)
             {
                 this._RISList.AddNewValue(6, 1, DateTime.Now.ToString("yyyyMMdd.HHmmss.fff"));
@@ -131,13 +131,13 @@ namespace RISSimulator
             {
                 // Every result part shares one status, P or F. The radio buttons' Tag values are
                 // not read here.
-                string str4 = this.rbPreliminary.Checked ? "P" : "F";
+                string resultStatus = this.rbPreliminary.Checked ? "P" : "F";
                 this._RISList.AddNewValue(6, 5, "Clinical History: " + this.txtClinicalHistory.Text.Trim().Replace("\r\n", " "));
-                this._RISList.AddNewValue(6, 11, str4);
+                this._RISList.AddNewValue(6, 11, resultStatus);
                 this._RISList.AddNewValue(7, 5, "Finding: " + this.txtFinding.Text.Trim().Replace("\r\n", " "));
-                this._RISList.AddNewValue(7, 11, str4);
+                this._RISList.AddNewValue(7, 11, resultStatus);
                 this._RISList.AddNewValue(8, 5, "Conclusion: " + this.txtConclusion.Text.Trim().Replace("\r\n", " "));
-                this._RISList.AddNewValue(8, 11, str4);
+                this._RISList.AddNewValue(8, 11, resultStatus);
                 this._RISList.AddNewValue(9, 2, this.txtReadingDocID.Text.Trim() + @"^" + this.txtReadingDocLN.Text.Trim() + @"^" + this.txtReadingDocFN.Text.Trim());
             }
         }
@@ -322,7 +322,7 @@ namespace RISSimulator
             this.dtpBirthDate.Name = "dtpBirthDate";
             this.dtpBirthDate.Size = new System.Drawing.Size(0x103, 20);
             this.dtpBirthDate.TabIndex = 8;
-            this.dtpBirthDate.Value = new DateTime(0x76c, 1, 1, 0, 0, 0, 0);
+            this.dtpBirthDate.Value = new DateTime(1900, 1, 1, 0, 0, 0, 0);
             this.lblMiddleInitial.AutoSize = true;
             this.lblMiddleInitial.Location = new System.Drawing.Point(0x10, 0x68);
             this.lblMiddleInitial.Name = "lblMiddleInitial";
@@ -670,7 +670,7 @@ namespace RISSimulator
         private void RISSimulatorFrm_Load(object sender, EventArgs e)
         {
             this.dtpBirthDate.Value = this.dtpBirthDate.MinDate;
-            this.dtpBirthDate.Value = new DateTime(0x76c, 1, 1);
+            this.dtpBirthDate.Value = new DateTime(1900, 1, 1);
             try
             {
                 // A missing key, a null config or any other failure falls back to the built-in
