@@ -442,7 +442,7 @@ public partial class MessageView : UserControl
             // type. Text shorter than five characters makes Substring throw, and that exception
             // reaches the catch in LoadTree.
             string FieldSeparator = MessageText.Substring(3, 1);
-            string SegmentSeparator = MessageText.Substring(4, 1);
+            string ComponentSeparator = MessageText.Substring(4, 1);
             // ex.Pos counts from the end of the text. The reported character sits at index Length
             // - Pos - 1, so with Length 50 and Pos 10 the text splits at index 39, and
             // TextAfterProblem[0] is that character.
@@ -492,7 +492,7 @@ public partial class MessageView : UserControl
             {
                 // Returns "Reload" once a substitute type has been chosen; otherwise the original
                 // error is rethrown.
-                output = HandleUnknownMessageType(MessageText, FieldSeparator, SegmentSeparator, ex.Message, msg.MessageStructure);
+                output = HandleUnknownMessageType(MessageText, FieldSeparator, ComponentSeparator, ex.Message, msg.MessageStructure);
             }
             else if (ex.Code == 8457)// Message structure is defined imporporly
             {
@@ -522,10 +522,10 @@ public partial class MessageView : UserControl
     /// </summary>
     /// <param name="MessageText">Message text</param>
     /// <param name="FieldSeparator">Message feild separator charecter</param>
-    /// <param name="SegmentSeparator">Segment separator charecter</param>
+    /// <param name="ComponentSeparator">Component separator charecter</param>
     /// <param name="ex">Read exception</param>
     /// <returns>Handled messag text</returns>
-    private string HandleBadSegmentName(string MessageText, string FieldSeparator, string SegmentSeparator, ReadException ex)
+    private string HandleBadSegmentName(string MessageText, string FieldSeparator, string ComponentSeparator, ReadException ex)
     {
         // check if segment exist in definition file
         string output = MessageText;
@@ -553,7 +553,7 @@ public partial class MessageView : UserControl
                 AddNewSegmentNameToSegDefinitions(NewSegName);
                 segParser.Reload();
 
-                InsertSegmentToRuleDefinition(NewSegName, ErrorPart, MessageText, FieldSeparator, SegmentSeparator);
+                InsertSegmentToRuleDefinition(NewSegName, ErrorPart, MessageText, FieldSeparator, ComponentSeparator);
                 output = "Reload";
 
                 NotHandle = false;
@@ -573,33 +573,32 @@ public partial class MessageView : UserControl
     /// <param name="ErrorPart">Error part of the message text</param>
     /// <param name="MessageText">Message text</param>
     /// <param name="FieldSeparator">Field separator charecter</param>
-    /// <param name="SegmentSeparator">Segment separator charecter</param>
-    private void InsertSegmentToRuleDefinition(string NewSegName, string ErrorPart, string MessageText, string FieldSeparator, string SegmentSeparator)
+    /// <param name="ComponentSeparator">Component separator charecter</param>
+    private void InsertSegmentToRuleDefinition(string NewSegName, string ErrorPart, string MessageText, string FieldSeparator, string ComponentSeparator)
     {
         string MsgType = string.Empty;
-        string all = MessageText;
-        string[] s = all.Split(FieldSeparator[0]);
+        string[] s = MessageText.Split(FieldSeparator[0]);
         if (s.Length > 8)
         {
-            // remove segment separator from msgtype
-            MsgType = s[8].Replace(SegmentSeparator, "");
+            // remove component separator from msgtype
+            MsgType = s[8].Replace(ComponentSeparator, "");
         }
 
         string RuleFileName = _PathToFlavor + "msgRules" + _MsgVersion;
 
         using (StreamReader sr = new StreamReader(RuleFileName))
         {
-            string s1 = sr.ReadToEnd();
-            int j = s1.IndexOf(MsgType);
-            string snn = string.Empty;
+            string rules = sr.ReadToEnd();
+            int j = rules.IndexOf(MsgType);
+            string ruleKind = string.Empty;
 
-            if (s1.Substring(j + MsgType.Length) == ";")
+            if (rules.Substring(j + MsgType.Length) == ";")
             {
-                snn = "ac";
+                ruleKind = "ac";
             }
             else
             {
-                snn = "ss";
+                ruleKind = "ss";
             }
         }
 
@@ -637,17 +636,17 @@ public partial class MessageView : UserControl
     /// </summary>
     /// <param name="MessageText">Message text</param>
     /// <param name="FieldSeparator">Message feild separator character</param>
-    /// <param name="SegmentSeparator">Message segment separator character</param>
+    /// <param name="ComponentSeparator">Message component separator character</param>
     /// <param name="ErrMessage">Exeption Message text</param>
     /// <param name="structMess">The message structure</param>
     /// <returns>The handled message text</returns>
-    private string HandleUnknownMessageType(string MessageText, string FieldSeparator, string SegmentSeparator, string ErrMessage, IFlavor structMess)
+    private string HandleUnknownMessageType(string MessageText, string FieldSeparator, string ComponentSeparator, string ErrMessage, IFlavor structMess)
     {
 
         string retStr = MessageText;
 
         bool NotHandle = true;
-        string InvalidMsg = ExtractInvalidMsgType(MessageText, FieldSeparator, SegmentSeparator);
+        string InvalidMsg = ExtractInvalidMsgType(MessageText, FieldSeparator, ComponentSeparator);
         if (InvalidMsg != string.Empty)
         {
             DialogResult res = MessageBox.Show("Message type is unknown!!! \r\nDo you want to select substitute type?", "", MessageBoxButtons.YesNo);
@@ -662,7 +661,7 @@ public partial class MessageView : UserControl
                 {
                     // The separator is removed before writing. With '^', "ADT^Z99" is stored as
                     // "ADTZ99", the form LoadTree collects types in.
-                    AddNewMsgTypeToMsgRules(InvalidMsg.Replace(SegmentSeparator, ""), dlg.AccessibleDescription);
+                    AddNewMsgTypeToMsgRules(InvalidMsg.Replace(ComponentSeparator, ""), dlg.AccessibleDescription);
                     // Reloaded after appending, so the next Read sees the new rule.
                     structMess.ReloadStructure();
                     retStr = "Reload";
@@ -684,19 +683,18 @@ public partial class MessageView : UserControl
     /// </summary>
     /// <param name="MessageText">Message text</param>
     /// <param name="FieldSeparator">Message feild separator character</param>
-    /// <param name="SegmentSeparator">Message segment separator character</param>
+    /// <param name="ComponentSeparator">Message component separator character</param>
     /// <returns>Invalid message type</returns>
-    private string ExtractInvalidMsgType(string MessageText, string FieldSeparator, string SegmentSeparator)
+    private string ExtractInvalidMsgType(string MessageText, string FieldSeparator, string ComponentSeparator)
     {
-        string MessStr = MessageText;
         // Split over the whole text, index 8 is MSH.9, the message type, because MSH.1 is the
         // separator itself and has no element. "MSH|^~\&|a|b|c|d|ts||ADT^A01" gives "ADT^A01" at
         // index 8.
-        string[] mess = MessStr.Split(FieldSeparator[0]);  //  FieldSeparator
+        string[] mess = MessageText.Split(FieldSeparator[0]);  //  FieldSeparator
         // Accepted only if it is at least seven characters long, with the given separator at index
         // 3 and a digit at index 6, as in "ADT^A01".
         if (mess.Length > 8 && mess[8].Length >= 7 &&
-            mess[8].Substring(3, 1) == SegmentSeparator &&
+            mess[8].Substring(3, 1) == ComponentSeparator &&
             Char.IsDigit(mess[8], 6))
         {
             return mess[8];
@@ -826,25 +824,25 @@ public partial class MessageView : UserControl
     {
         // Assumes the node has at least one child. With none, Nodes[0] throws and the caller's
         // catch handles it.
-        TreeNode trn = parTreeViewNode.Nodes[0];
-        TreeNode trnef = null;
-        for (int i = 0; i < trn.Nodes.Count; i++)
+        TreeNode mshNode = parTreeViewNode.Nodes[0];
+        TreeNode fieldNode = null;
+        for (int i = 0; i < mshNode.Nodes.Count; i++)
         {
-            trnef = trn.Nodes[i];
-            string tn = trnef.Text;
+            fieldNode = mshNode.Nodes[i];
+            string text = fieldNode.Text;
             // Once "Field Separator" is first, the loop returns at index 0, so patching the same
             // node twice changes nothing.
-            if (tn.Replace(" ", "").Contains("FieldSeparator")) return;
-            int p = tn.IndexOf(".");
+            if (text.Replace(" ", "").Contains("FieldSeparator")) return;
+            int p = text.IndexOf(".");
             // MSH.1 is the field separator itself and has no node of its own, so child i is
             // renumbered i+2: "1. X (ST)" becomes "2. X (ST)". Only the label changes; tags keep
             // the parser's numbers.
-            tn = (i + 2).ToString() + tn.Substring(p);
-            trnef.Text = tn;
+            text = (i + 2).ToString() + text.Substring(p);
+            fieldNode.Text = text;
         }
         // selectAllField looks for the tag "FieldSeparator".
-        trn.Nodes.Insert(0, "1. Field Separator");
-        trn.Nodes[0].Tag = "FieldSeparator";
+        mshNode.Nodes.Insert(0, "1. Field Separator");
+        mshNode.Nodes[0].Tag = "FieldSeparator";
     }
 
     /// <summary>

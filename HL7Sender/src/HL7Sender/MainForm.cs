@@ -333,15 +333,14 @@ namespace HL7Sender
         {
             SetMessageVersion();
 
-            string HMesss;
-            HMesss = messageEditor.TryToOpenXML(FilePath);
+            string MessageText = messageEditor.TryToOpenXML(FilePath);
 
             // TryToOpenXML returns "NotXML" when the file should be read as text and an empty
             // string when nothing was loaded. Any other result is used as the message text. On an
             // empty result the method returns before CurrentFilePath changes.
-            if (HMesss != "NotXML")
+            if (MessageText != "NotXML")
             {
-                if (HMesss == string.Empty)
+                if (MessageText == string.Empty)
                 {
                     return;
                 }
@@ -353,25 +352,25 @@ namespace HL7Sender
                 // The path is set before the file is read, so it stays set even when reading
                 // fails.
                 CurrentFilePath = FilePath;
-                if(HMesss == "NotXML" || HMesss == string.Empty)
+                if(MessageText == "NotXML" || MessageText == string.Empty)
                 {
                     // Reads with the ANSI code page unless the file starts with a byte order mark,
                     // which then takes precedence.
                     sr = new StreamReader(FilePath, System.Text.Encoding.Default,true);
-                    HMesss = sr.ReadToEnd();
+                    MessageText = sr.ReadToEnd();
                 }
                 
                 Edited = false;
                 messageEditor.Edited = false;
                 this.Text = this.Text.Replace("*", "");
 
-                messageEditor.LoadMessage(HMesss, PathToVers, MsgVers, ConfigurationHandler.GetSegmentSeparator(txtSegmentSeparator.Text.Trim()), true, false);
+                messageEditor.LoadMessage(MessageText, PathToVers, MsgVers, ConfigurationHandler.GetSegmentSeparator(txtSegmentSeparator.Text.Trim()), true, false);
 
                 saveAsToolStripMenuItem.Enabled = true;
                 saveToHL7FileToolStripMenuItem.Enabled = true;
 
                 FileInfo fil = new FileInfo(FilePath);
-                this.Text = this.Text = "HL7 Sender  - " + fil.Name;
+                this.Text = "HL7 Sender  - " + fil.Name;
                 
             }
             catch (Exception err)
@@ -932,7 +931,6 @@ namespace HL7Sender
                     , ConfigurationHandler.GetSegmentSeparator(txtSegmentSeparator.Text.Trim()));
 
                 IHL7.IMessage im;
-                string tempCont = string.Empty;
                 string[] messageTexts = messageEditor.GetAllMessagesText();
                 string fullCont = string.Empty;
 
@@ -943,8 +941,7 @@ namespace HL7Sender
                         im = flavor.CreateMessage();
                         im.Read(messageText);
 
-                        tempCont = im.WriteXML();
-                        fullCont += tempCont;
+                        fullCont += im.WriteXML();
                     }
                 }
                 // Several messages are wrapped in one HL7MessagesSet element because an XML
@@ -989,7 +986,7 @@ namespace HL7Sender
                         CurrentFilePath = sfd.FileName;
                         
                         FileInfo fil = new FileInfo(CurrentFilePath);
-                        this.Text = this.Text = "HL7 Sender  - " + fil.Name;
+                        this.Text = "HL7 Sender  - " + fil.Name;
 
                         // A new path ends the simulator state, so later Saves write straight to
                         // this file.
@@ -1602,7 +1599,6 @@ namespace HL7Sender
                 xd.XmlResolver = null;
 
                 IHL7.IMessage im;
-                string tempCont = string.Empty;
                 string[] messageTexts = messageEditor.GetAllMessagesText();
                 string fullCont = string.Empty;
 
@@ -1615,8 +1611,7 @@ namespace HL7Sender
                         im = _xMess.Flavor.CreateMessage();
                         im.Read(messageText);
 
-                        tempCont = _xMess.HL7XMLV2(im).OuterXml;
-                        fullCont += tempCont;
+                        fullCont += _xMess.HL7XMLV2(im).OuterXml;
                     }
                 }
                 if (messageTexts != null && messageTexts.Length > 1)
