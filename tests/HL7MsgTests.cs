@@ -60,7 +60,7 @@ public class HL7MsgTests
 		}
 		finally
 		{
-			inbound.Stop();
+			TestData.Stop(inbound);
 		}
 	}
 
@@ -109,8 +109,7 @@ public class HL7MsgTests
 		}
 		finally
 		{
-			outbound.Stop();
-			inbound.Stop();
+			TestData.Stop(outbound, inbound);
 		}
 	}
 
@@ -131,8 +130,7 @@ public class HL7MsgTests
 		}
 		finally
 		{
-			outbound.Stop();
-			inbound.Stop();
+			TestData.Stop(outbound, inbound);
 		}
 	}
 
@@ -160,7 +158,7 @@ public class HL7MsgTests
 		}
 		finally
 		{
-			outbound.Stop();
+			TestData.Stop(outbound);
 			silent.Stop();
 		}
 	}
@@ -198,7 +196,7 @@ public class HL7MsgTests
 		}
 		finally
 		{
-			inbound.Stop();
+			TestData.Stop(inbound);
 		}
 	}
 

@@ -3,6 +3,7 @@ using System.Configuration;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -107,6 +108,20 @@ static class TestData
 				}
 			}
 			return null;
+		}
+	}
+
+	/// <summary>
+	/// Stops the threads and waits (at most 10 s each) until they have ended, so that an aborted
+	/// thread cannot set the shared stop flag after the next test has started its own threads.
+	/// </summary>
+	public static void Stop(params HL7MSG.ThreadBase[] threads)
+	{
+		FieldInfo worker = typeof(HL7MSG.ThreadBase).GetField("_WorkerThread", BindingFlags.NonPublic | BindingFlags.Instance);
+		foreach (HL7MSG.ThreadBase thread in threads)
+		{
+			thread.Stop();
+			((Thread)worker.GetValue(thread))?.Join(10000);
 		}
 	}
 
